@@ -268,6 +268,7 @@ namespace Hosting
                 // error, so the launcher exits.
                 if (ParseCommandLine(args) == false)
                 {
+                    cLog.Close();
                     return;
                 }
 

@@ -35,7 +35,7 @@ namespace Hosting
                 // 35 px are clipped away.
                 GraphicsPath forwardPath = CalculateControlGraphicsPath(bmp);
 
-                f.Region = new Region(forwardPath);//指定控件的 Region 属性为创建的 GraphicsPath对象
+                f.Region = new System.Drawing.Region(forwardPath);//指定控件的 Region 属性为创建的 GraphicsPath对象
             }
             else if(ctl is Button )
             {
@@ -45,7 +45,7 @@ namespace Hosting
                 but.Text = "";
                 but.BackgroundImage = (Image)bmp;//设置窗体的背景图片为指定图片
                 GraphicsPath forwardPath = CalculateControlGraphicsPath(bmp);
-                but.Region = new Region(forwardPath);//指定控件的 Region 属性为创建的 GraphicsPath对象
+                but.Region = new System.Drawing.Region(forwardPath);//指定控件的 Region 属性为创建的 GraphicsPath对象
             }
         }
         //窗体无边框时使用

@@ -579,7 +579,7 @@ namespace Hosting
                         "\" -type log -reporter \"" + EscapeArg( cPatcherSettings.m_sLogReportReporter ) +
                         "\" -summary \"" + EscapeArg( sSummaryFull ) + "\"" +
                         " -description \"" + EscapeArg( sDescription ) + "\"" +
-                        " -file \"launcher.log\" -quiet \"";
+                        " -file \"launcher.log\" -quiet";
 
                     Report( "REPORT LOG", sSummaryFull, sDescription, sArgs );
                     bIsSentLogReport = true;

@@ -504,7 +504,7 @@ namespace Hosting
                     // Old files are deleted only when the install sits in the default parent
                     // folder. This keeps a custom location's neighbouring files from being
                     // touched.
-                    if (parentDir.Parent.Name == "Jalvizo")
+                    if (string.Equals(parentDir.Parent.Name, "Jalvizo", StringComparison.OrdinalIgnoreCase))
                     {
                         cLog.Write("Deleting old files of patcher");
                         m_dlPatcher.DeleteOldFiles();
@@ -681,10 +681,10 @@ namespace Hosting
 
                         switch (buttonId)
                         {
-                            case cMessageBoxEx.etID_BUTTON.ID_REBOOT_NOW:
+                            case cMessageBoxEx.etID_BUTTON.REBOOT_NOW:
                                 sStatus = "reboot_now";
                                 break;
-                            case cMessageBoxEx.etID_BUTTON.ID_REBOOT_LATER:
+                            case cMessageBoxEx.etID_BUTTON.REBOOT_LATER:
                             default:
                                 sStatus = "reboot_later";
                                 break;
@@ -707,7 +707,7 @@ namespace Hosting
                 WindowsFirewall.WhitelistGameAndVivoxService();
 
                 DirectoryInfo parentDir = new DirectoryInfo(m_sRootDirname);
-                if (parentDir.Parent.Name == "Jalvizo")
+                if (string.Equals(parentDir.Parent.Name, "Jalvizo", StringComparison.OrdinalIgnoreCase))
                 {
                     cLog.Write("Deleting old files");
                     m_dlClient.DeleteOldFiles();
