@@ -317,6 +317,7 @@ namespace Hosting
             /// </summary>
             void StopPatchError(string strText)
             {
+                cGlobals.eLauncherProgressionState = etLauncherProgressionState.PATCHERROR;
                 StopUpdating(false);
                 cPatcherSettings.m_bLogReportEnabled = false;
                 cStats.Print();
@@ -2308,6 +2309,7 @@ namespace Hosting
             /// </summary>
             private void DrawCompleteProgressBar()
             {
+                cGlobals.eLauncherProgressionState = etLauncherProgressionState.PATCHINGCOMPLETE;
                 GUIMessageHandler(etStatusCode.PROGRESS_SHOW              , "");
                 GUIMessageHandler(etStatusCode.PROGRESS_CURRENT_UPDATE_PERCENT  , "100");
                 GUIMessageHandler(etStatusCode.PROGRESS_OVERALL_UPDATE_PERCENT  , "100");

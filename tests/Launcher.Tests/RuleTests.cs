@@ -165,22 +165,41 @@ namespace Launcher.Tests
             }
         }
 
-        [Fact]
-        public void CrashHandlerPartsNeverThrowAndReportNoDumpWhereNoneCanBeWritten()
+        /// <summary>
+        /// Program's two crash handlers, in a launcher process of their own (Mono's csharp shell):
+        /// each logs the exception and ends the process with its exit code.
+        /// </summary>
+        [Theory]
+        [InlineData("Application_ThreadException", "new System.Threading.ThreadExceptionEventArgs(new System.Exception(\"boom\"))", 1, "ERROR: System.Exception: boom")]
+        [InlineData("CurrentDomain_UnhandledException", "new System.UnhandledExceptionEventArgs(new System.Exception(\"boom\"), true)", 2, "ERROR: Unhandled Exception: System.Exception: boom")]
+        public void CrashHandlerLogsTheExceptionAndEndsTheProcess(string sHandler, string sEventArgs, int nExitCode, string sLogged)
         {
-            ErrorModes.AddThreadErrorModes(ErrorModes.Modes.FailCriticalErrors | ErrorModes.Modes.NoGPFFaultErrorBox);
-            Assert.Null(CrashHandler.CreateMiniDump());
-            Assert.Empty(Directory.GetFiles(cGlobals.APPLICATION_DIRECTORY, "*.dmp"));
+            string sDir = CopyLauncher();
+            string sCall = string.Format("typeof(Hosting.Program).GetMethod(\"{0}\", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] {{ null, {1} }});", sHandler, sEventArgs);
+            File.WriteAllText(Path.Combine(sDir, "crash.cs"), sCall);
+            using (Process p = Process.Start(new ProcessStartInfo("csharp", "-r:Launcher.exe crash.cs") { WorkingDirectory = sDir, UseShellExecute = false }))
+            {
+                Assert.True(p.WaitForExit(60000));
+                Assert.Equal(nExitCode, p.ExitCode);
+            }
+            Assert.Contains(sLogged, File.ReadAllText(Path.Combine(sDir, "launcher.log")));
+            Assert.Empty(Directory.GetFiles(sDir, "*.dmp"));
         }
 
-        [Fact]
-        public void PatchTestWritesPatchtestLogAndExits()
+        static string CopyLauncher()
         {
             string sDir = Temp.Dir();
             foreach (string sFile in Directory.GetFiles(cGlobals.APPLICATION_DIRECTORY, "*.dll").Concat(new[] { typeof(cMain).Assembly.Location }))
             {
                 File.Copy(sFile, Path.Combine(sDir, Path.GetFileName(sFile)));
             }
+            return sDir;
+        }
+
+        [Fact]
+        public void PatchTestWritesPatchtestLogAndExits()
+        {
+            string sDir = CopyLauncher();
             using (Process p = Process.Start(new ProcessStartInfo("mono", "Launcher.exe -patchtest") { WorkingDirectory = sDir, UseShellExecute = false }))
             {
                 Assert.True(p.WaitForExit(30000));

@@ -51,6 +51,23 @@ namespace Launcher.Tests
             Assert.Equal("[NA]", File.ReadAllText(RegionSelection.EnvironmentGameCopyTargetPath));
         }
 
+        /// <summary>
+        /// The progression state decides the exit code FormClose sends: a failed client patch
+        /// leaves Start disabled and marks the patch error, a completed one marks it complete.
+        /// </summary>
+        [Fact]
+        public void ClientPatchResultSetsTheProgressionState()
+        {
+            cMain main = new cMain();
+            main.Patcher.Init(main.StatusMessageHandler, Temp.Dir());
+            Call(main, "GUIMessageHandler", etStatusCode.STATUS_CLIENT_UPDATE_COMPLETED, "error");
+            Assert.Equal(etLauncherProgressionState.PATCHERROR, cGlobals.eLauncherProgressionState);
+            Assert.False(((Button)typeof(cMain).GetField("btnStart", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main)).Enabled);
+
+            Call(main, "GUIMessageHandler", etStatusCode.STATUS_BACKGROUND_UPDATE_COMPLETED, "downloaded");
+            Assert.Equal(etLauncherProgressionState.PATCHINGCOMPLETE, cGlobals.eLauncherProgressionState);
+        }
+
         [Fact]
         public void ChosenLanguageChangesTheWordsParametersAndIsKeptForTheNextStart()
         {
