@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
@@ -468,10 +467,7 @@ namespace Hosting
         {
             try
             {
-                XmlWriterSettings settings = new XmlWriterSettings();
-                settings.Indent = true;
-                settings.Encoding = Encoding.UTF8;
-                using (XmlWriter writer = XmlWriter.Create(LocalManifestPath, settings))
+                using (XmlWriter writer = cGlobals.CreateXmlWriter(LocalManifestPath))
                 {
                     writer.WriteStartElement("Manifest");
                     writer.WriteAttributeString("Name", m_sName);

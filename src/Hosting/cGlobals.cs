@@ -468,6 +468,17 @@ namespace Hosting
 
 
         /// <summary>
+        /// An indented UTF-8 XML writer over the file, as the launcher writes its XML files.
+        /// </summary>
+        internal static XmlWriter CreateXmlWriter(string sFileName)
+        {
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.Indent = true;
+            settings.Encoding = Encoding.UTF8;
+            return XmlWriter.Create(sFileName, settings);
+        }
+
+        /// <summary>
         /// 프로그램을 실행합니다.
         /// </summary>
         /// <param name="sNameExecutableFile"></param>

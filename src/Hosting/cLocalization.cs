@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Xml;
 
 namespace Hosting
@@ -168,10 +167,7 @@ namespace Hosting
             {
                 string sDirectory = GetLanguageDirectory(sMetaRootLanguageFolder, sLanguage);
                 Directory.CreateDirectory(sDirectory);
-                XmlWriterSettings settings = new XmlWriterSettings();
-                settings.Indent = true;
-                settings.Encoding = Encoding.UTF8;
-                using (XmlWriter writer = XmlWriter.Create(sDirectory + Path.DirectorySeparatorChar + GetLocalizationFileName(sLanguage), settings))
+                using (XmlWriter writer = cGlobals.CreateXmlWriter(sDirectory + Path.DirectorySeparatorChar + GetLocalizationFileName(sLanguage)))
                 {
                     writer.WriteStartElement("Localization");
                     List<string> lKeys = new List<string>(m_dicCurrent.Keys);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Xml;
 
 namespace Hosting
@@ -136,19 +135,11 @@ namespace Hosting
             Language.Set(Language.ToString());
         }
 
-        private static XmlWriter CreateWriter(string sFilename)
-        {
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.Indent = true;
-            settings.Encoding = Encoding.UTF8;
-            return XmlWriter.Create(sFilename, settings);
-        }
-
         public static void Save(string sFilename)
         {
             try
             {
-                using (XmlWriter writer = CreateWriter(sFilename))
+                using (XmlWriter writer = cGlobals.CreateXmlWriter(sFilename))
                 {
                     writer.WriteStartElement("Launcher");
                     writer.WriteStartElement("Settings");
@@ -183,7 +174,7 @@ namespace Hosting
         {
             try
             {
-                using (XmlWriter writer = CreateWriter(sFilename))
+                using (XmlWriter writer = cGlobals.CreateXmlWriter(sFilename))
                 {
                     writer.WriteStartElement("Environment");
                     writer.WriteStartElement("EnvironmentSettings");
