@@ -16,6 +16,7 @@ dotnet build "$here/src/Launcher.csproj" -c Release -o "$WORK/build" -nologo -v 
 dotnet build "$here/stubs/StandIn/StandIn.csproj" -c Release -o "$WORK/standin" -nologo -v q
 dotnet build "$here/stubs/StandInRuntime/StandInRuntime.csproj" -c Release -o "$WORK/standinruntime" -nologo -v q
 gcc -shared -fPIC -Wl,-soname,libuser32.so -o "$WORK/libuser32.so" "$here/stubs/libuser32.c"
+gcc -shared -fPIC -Wl,-soname,libole32.so -o "$WORK/libole32.so" "$here/stubs/libole32.c"
 
 # The launcher as it ships: the build, the stand-in bug reporter, the settings pointing at the port.
 rm -rf "$WORK/dist" "$WORK/client"
@@ -54,7 +55,7 @@ sleep 1
 
 export STANDIN_RECORDS=${STANDIN_RECORDS:-$WORK/records}
 cd "$ROOT/Launcher"
-MONO_IOMAP=all LD_PRELOAD="$WORK/libuser32.so" mono Launcher.exe "$@" || true
+MONO_IOMAP=all LD_PRELOAD="$WORK/libuser32.so $WORK/libole32.so" mono Launcher.exe "$@" || true
 # The launcher restarts itself after its own update; wait for the last instance to close.
 while pgrep -f 'Launcher(_Temp)?\.exe( |$)' >/dev/null; do sleep 1; done
 echo "launcher closed; log: $ROOT/Launcher/launcher.log, stand-in records: $STANDIN_RECORDS"
