@@ -629,6 +629,7 @@ namespace Hosting
                             {
                                 sTestNumber = null;
                             }
+                            cTest.MainTest(sTestNumber);
                         }
                         break;
 

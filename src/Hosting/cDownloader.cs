@@ -72,15 +72,17 @@ namespace Hosting
         private string m_sLocalXml;
         private string[] m_aDirectories;
         private InterfaceDelegate m_UpdateStatus;
+        private bool m_bBackgroundMode;
         private string m_sVersion;
         private Hashtable m_LocalFiles = new Hashtable();
         private List<string> m_lTempFiles = new List<string>();
         private List<string> m_lOwnFiles = new List<string>();
 
         /// <summary>
-        /// bReserved: every caller passes false.
+        /// bBackgroundMode: the background download, throttled and fetching only a version other
+        /// than the client's.
         /// </summary>
-        public cDownloader(string sName, string sDelimitName, string sLocalXml, string[] aDirectories, string sRootDirname, InterfaceDelegate UpdateStatus, bool bReserved)
+        public cDownloader(string sName, string sDelimitName, string sLocalXml, string[] aDirectories, string sRootDirname, InterfaceDelegate UpdateStatus, bool bBackgroundMode)
         {
             m_sName = sName;
             m_sDelimitName = sDelimitName;
@@ -88,6 +90,7 @@ namespace Hosting
             m_aDirectories = aDirectories ?? new string[0];
             m_sRootDirname = sRootDirname;
             m_UpdateStatus = UpdateStatus;
+            m_bBackgroundMode = bBackgroundMode;
         }
 
         public string PatchDelimitName
@@ -97,7 +100,7 @@ namespace Hosting
 
         private bool IsBackground
         {
-            get { return m_sDelimitName == cGlobals.sBackgroundDelimitName; }
+            get { return m_bBackgroundMode; }
         }
 
         private void Status(etStatusCode eCode, object oMessage)

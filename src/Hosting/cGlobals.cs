@@ -430,15 +430,16 @@ namespace Hosting
                         {
                             // Matches element names anywhere in the document. A repeated name runs
                             // the callback again each time. The callback gets the live reader and
-                            // may move it forward.
-                            if (listXmlSubNames.ContainsKey(reader.Name))
+                            // may move it forward, so the name is kept from before the call.
+                            string sName = reader.Name;
+                            if (listXmlSubNames.ContainsKey(sName))
                             {
                                 // sFunctor is a struct, so the dictionary returns a copy. The
                                 // changed copy must be stored back, or the read flag is lost.
-                                sFunctor f = listXmlSubNames[reader.Name];
+                                sFunctor f = listXmlSubNames[sName];
                                 f.xmlDelegate(reader);
                                 f.bIsSuccess = true; // 읽음 체크
-                                listXmlSubNames[reader.Name] = f;
+                                listXmlSubNames[sName] = f;
                             }
                         }
 
@@ -1125,10 +1126,10 @@ namespace Hosting
                 Process myself = Process.GetCurrentProcess();
                 Process[] aProcesses = Process.GetProcesses();
                 foreach (Process clsProcess in aProcesses) {
-                    // Matches by prefix of the name without extension, so "Client.exe" also kills
-                    // any process whose name begins with "Client"; the current process is always
+                    // Matches the whole name without extension, ignoring case, so "Client.exe"
+                    // kills "Client" but not "ClientHelper"; the current process is always
                     // excluded by id.
-                    if ((clsProcess.ProcessName.StartsWith(Path.GetFileNameWithoutExtension(sName))) && (clsProcess.Id != myself.Id)) {
+                    if (string.Equals(clsProcess.ProcessName, Path.GetFileNameWithoutExtension(sName), StringComparison.OrdinalIgnoreCase) && (clsProcess.Id != myself.Id)) {
                         cLog.Warning("killing process:" + Path.GetFileNameWithoutExtension(clsProcess.ProcessName));
                         clsProcess.Kill();
                         if (false == clsProcess.HasExited) {
@@ -1257,11 +1258,11 @@ namespace Hosting
                 urlList.Add("http://whatismyip.com/tools/ip-whois-lookup.asp");
                 urlList.Add("http://whatismyip.net");
 
-                // The pattern accepts empty groups such as "...", which makes IPAddress.Parse
-                // throw. The outer catch then logs it and returns IPAddress.Any.
-                string sIPRegEx = @"\d*\.\d*\.\d*\.\d*";
+                // Each of the four groups needs a digit, so text such as "..." is not taken for an
+                // address.
+                string sIPRegEx = @"\d+\.\d+\.\d+\.\d+";
                 
-                WebClient myClient = new WebClient();
+                using WebClient myClient = new WebClient();
                 UTF8Encoding enc = new UTF8Encoding();
                 string sResult = "";
                 foreach (string s in urlList)
@@ -1333,6 +1334,10 @@ namespace Hosting
 
                 // Make GlobalAllocation(Reset Process)
                 string sPath = Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.Machine); // Need To Call To Refresh Environment!
+                // The user's own entries follow the machine's, as Windows builds a new process's path.
+                string sUserPath = Environment.GetEnvironmentVariable("Path", EnvironmentVariableTarget.User);
+                if (false == string.IsNullOrEmpty(sUserPath))
+                    sPath = sPath + Path.PathSeparator + sUserPath;
                 Environment.SetEnvironmentVariable("Path", sPath, EnvironmentVariableTarget.Process);
 
                 cLog.LineSpace(1);

@@ -123,8 +123,8 @@ namespace Hosting
 
         public static bool Open( bool bAppend )
         {
-            // If the backup fails, no writer is opened and m_tw stays null, so later output
-            // reaches only the console. The backup keeps just one previous run as launcher.log.1.
+            // If the backup fails, the log is appended to the old one and false is returned. The
+            // backup keeps just one previous run as launcher.log.1.
             try
             {
                 // ファイルが存在していて追記指定の場合以外で、バックアップに失敗した場合には
@@ -132,6 +132,7 @@ namespace Hosting
                 if( false == bAppend && File.Exists( m_sFilename ) && ( false == cGlobals.MoveFile( m_sFilename, "launcher.log.1", true ) ) )
                 {
                     // バックアップに失敗した
+                    Append( m_sFilename );
                     return false;
                 }
                 Append( m_sFilename );

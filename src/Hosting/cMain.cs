@@ -786,7 +786,7 @@ namespace Hosting
             /// Takes the new file from the "Launcher" folder under the download directory, or from
             /// the current directory when none is there, and copies it over sDestFileName. It makes
             /// up to 11 tries (0 to 10), and after each IOException kills the process holding the
-            /// destination. Returns false when no source file is found.
+            /// destination. Returns false when no source file is found or no copy succeeds.
             /// </summary>
             internal bool CreateTempFile(string sSourceFileName, string sDestFileName)
             {
@@ -821,7 +821,7 @@ namespace Hosting
 
                         }
                     }
-                    return true;
+                    return false;
                 }
                 catch (System.Exception e)
                 {

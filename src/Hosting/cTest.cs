@@ -75,10 +75,10 @@ APBLauncher.exe -test   test all function.
             {
                 try
                 {
-                    // GetMethod only looks the name up and returns null when no public method
-                    // matches; an AmbiguousMatchException from overloads lands in the catch and is
-                    // printed with the argument.
-                    mainTest.GetType().GetMethod(sArg);
+                    // Runs the public method of that name. No such method gives a
+                    // NullReferenceException and overloads an AmbiguousMatchException; both land in
+                    // the catch and are printed with the argument, as is a failure of the test.
+                    mainTest.GetType().GetMethod(sArg).Invoke(mainTest, null);
                 }
                 catch(Exception ex)
                 {

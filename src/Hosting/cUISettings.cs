@@ -218,8 +218,7 @@ namespace Hosting
 
                 if (false == File.Exists(sFilename))
                 {
-                    // The file does not exist at this point, yet Save(string) starts with doc.Load
-                    // on it. The resulting exception is caught there and Save returns false.
+                    // Save(string) starts a new document for the missing file.
                     Save(sFilename);
                 }
                 else
@@ -292,7 +291,14 @@ namespace Hosting
                 XmlDocument doc = new XmlDocument();
                 // With no resolver, doc.Load does not fetch external DTDs or entities.
                 doc.XmlResolver = null;
-                doc.Load(sFilename);
+                if (File.Exists(sFilename))
+                {
+                    doc.Load(sFilename);
+                }
+                else
+                {
+                    doc.AppendChild(doc.CreateElement("Localization"));
+                }
 
                 // Returns false without writing when the document has no root element.
                 if (doc.DocumentElement == null)

@@ -13,6 +13,9 @@ namespace Hosting
         /// per pairing; repeated calls are no-ops.
         /// </summary>
         private static bool       m_IsActiveConsole;
+        // Native code keeps the handler it is given, so the delegate is held here for as long as
+        // it is registered; a collected one would crash the process on Ctrl+C or console close.
+        private static readonly HandlerRoutine m_ConsoleCtrlHandler = new HandlerRoutine(ConsoleCtrlCheck);
 
         //コンソールウィンドウを割り当てる
         [DllImport("KERNEL32.dll", CharSet = CharSet.Unicode)]
@@ -60,7 +63,7 @@ namespace Hosting
                     // AllocConsole's follow-up steps leaves the flag false and a later call
                     // retries.
                     SetConsoleCtrlHandler
-                        (new cWin32Dll.HandlerRoutine(ConsoleCtrlCheck), true);
+                        (m_ConsoleCtrlHandler, true);
                     m_IsActiveConsole = true;
                     Console.CancelKeyPress += Console_CancelKeyPress;
                     // 初期化時刻
@@ -102,6 +105,8 @@ namespace Hosting
 		                Console.WriteLine("Press Any Key.....");
 						Console.ReadKey();
 					}
+                    SetConsoleCtrlHandler(m_ConsoleCtrlHandler, false);
+                    Console.CancelKeyPress -= Console_CancelKeyPress;
                     FreeConsole();
                     m_IsActiveConsole = false;
                 }

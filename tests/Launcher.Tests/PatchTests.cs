@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -32,6 +33,27 @@ namespace Launcher.Tests
 
             Assert.Equal("", Last(etStatusCode.STATUS_PATCHER_UPDATE_COMPLETED));
             Assert.False(cGlobals.bIsRestartLauncher);
+        }
+
+        /// <summary>
+        /// A file that can't be copied over is held by a process named like it: that one is
+        /// killed, and one whose name only begins the same is not.
+        /// </summary>
+        [Fact]
+        public void OnlyTheProcessNamedLikeALockedFileIsKilled()
+        {
+            string sName = "lx" + System.Guid.NewGuid().ToString("N").Substring(0, 8);
+            string sProgram = Path.Combine(Temp.Dir(), sName);
+            PatchServer.Run("/bin/cp", "/bin/sleep \"" + sProgram + "\"");
+            using (Process p = Process.Start(new ProcessStartInfo(sProgram, "60") { UseShellExecute = false }))
+            {
+                Thread.Sleep(500);
+                Assert.True(cGlobals.FindAndKillProcess(sName.Substring(0, 6) + ".dat", true));
+                Assert.False(p.HasExited);
+
+                Assert.True(cGlobals.FindAndKillProcess(sName + ".dat", true));
+                Assert.True(p.WaitForExit(5000));
+            }
         }
 
         [Fact]
@@ -201,6 +223,21 @@ namespace Launcher.Tests
             Assert.Equal("", Last(etStatusCode.STATUS_CLIENT_UPDATE_COMPLETED));
             Assert.Contains("Version=1.0.0.2", Installed("Stonehold/Config/Version.ini"));
             Assert.DoesNotContain(Server.Requests, r => r.Contains(".zip"));
+        }
+
+        [Fact]
+        public void NextVersionThatIsTheClientsIsNoBackgroundPatch()
+        {
+            Serve("1.0.0.1", "1.0.0.1");
+            ClientPatch(null);
+
+            Thread background = new Thread(Patcher.BackgroundUpdate);
+            background.Start(null);
+            bool bEnded = background.Join(20000);
+            if (!bEnded) Patcher.m_StartBackgroundDownload.Set();
+
+            Assert.True(bEnded);
+            Assert.Equal("", Last(etStatusCode.STATUS_BACKGROUND_UPDATE_COMPLETED));
         }
     }
 }

@@ -59,6 +59,41 @@ namespace Launcher.Tests
         }
 
         [Fact]
+        public void ButtonLayoutIsSavedForALanguageWithoutAFileAndReadBack()
+        {
+            string sFolder = "Layout" + Guid.NewGuid().ToString("N");
+            cButtons start = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.Start);
+            try
+            {
+                start.LocationExternalXml = new System.Drawing.Point(123, 45);
+                cUISettings.Save(sFolder, "German");
+                start.LocationExternalXml = System.Drawing.Point.Empty;
+
+                cUISettings.Load(sFolder, "German");
+                Assert.Equal(new System.Drawing.Point(123, 45), start.SuitableLocation);
+            }
+            finally
+            {
+                start.LocationExternalXml = System.Drawing.Point.Empty;
+                Directory.Delete(Path.Combine(cGlobals.APPLICATION_DIRECTORY, sFolder), true);
+            }
+        }
+
+        [Fact]
+        public void LoadXmlFlagsTheElementWhoseCallbackReadsOn()
+        {
+            string sFile = Temp.Write(Temp.Dir(), "read-on.xml", "<Root><A>text</A><B/></Root>");
+            string sText = null;
+            var callbacks = new System.Collections.Generic.Dictionary<string, cGlobals.sFunctor>();
+            callbacks["A"] = new cGlobals.sFunctor(reader => sText = reader.ReadElementContentAsString());
+            cGlobals.LoadXml(sFile, ref callbacks);
+
+            Assert.Equal("text", sText);
+            Assert.Equal(new[] { "A" }, callbacks.Keys);
+            Assert.True(callbacks["A"].bIsSuccess);
+        }
+
+        [Fact]
         public void RegistryKeepsLanguageAsLanguageIdAndRegionAsText()
         {
             Assert.True(GameInstallationRegistry.SetRegistryLanguage("English", "german"));
@@ -196,17 +231,45 @@ namespace Launcher.Tests
             return sDir;
         }
 
-        [Fact]
-        public void PatchTestWritesPatchtestLogAndExits()
+        /// <summary>
+        /// The old log is moved to launcher.log.1; where that can't be done (a folder of that
+        /// name), the run is appended to the old log.
+        /// </summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PatchTestWritesPatchtestLogAndExits(bool bBackupBlocked)
         {
             string sDir = CopyLauncher();
+            string sLog = Path.Combine(sDir, "patchtest.log");
+            File.WriteAllText(sLog, "previous run\n");
+            if (bBackupBlocked)
+            {
+                Directory.CreateDirectory(Path.Combine(sDir, "launcher.log.1"));
+            }
             using (Process p = Process.Start(new ProcessStartInfo("mono", "Launcher.exe -patchtest") { WorkingDirectory = sDir, UseShellExecute = false }))
             {
                 Assert.True(p.WaitForExit(30000));
                 Assert.Equal(0, p.ExitCode);
             }
-            Assert.Contains("Arguments: -patchtest", File.ReadAllText(Path.Combine(sDir, "patchtest.log")));
+            string sText = File.ReadAllText(sLog);
+            Assert.Contains("Arguments: -patchtest", sText);
+            Assert.Equal(bBackupBlocked, sText.StartsWith("previous run"));
             Assert.False(File.Exists(Path.Combine(sDir, "launcher.log")));
+        }
+
+        [Fact]
+        public void TestModeReportsATestThatDoesNotExist()
+        {
+            string sDir = CopyLauncher();
+            File.WriteAllText(Path.Combine(sDir, "maintest.cs"), "typeof(Hosting.cTest).GetMethod(\"MainTest\").Invoke(null, new object[] { \"Test99\" });");
+            using (Process p = Process.Start(new ProcessStartInfo("csharp", "-r:Launcher.exe maintest.cs") { WorkingDirectory = sDir, UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string sOut = p.StandardOutput.ReadToEnd();
+                Assert.True(p.WaitForExit(60000));
+                Assert.Contains("System.NullReferenceException", sOut);
+                Assert.Contains("Args:Test99", sOut);
+            }
         }
     }
 }
