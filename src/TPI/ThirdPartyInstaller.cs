@@ -81,7 +81,7 @@ namespace TPI
 		{
 			try
 			{
-				Process process = new Process();
+				using Process process = new Process();
 				// start the child process.
 				process.StartInfo.FileName = setupFile;
 				process.StartInfo.Arguments = m_commandLineOptions;
@@ -141,7 +141,8 @@ namespace TPI
 			bool bResult;
 			try
 			{
-				bResult = (Registry.LocalMachine.OpenSubKey(key) != null);
+				using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(key);
+				bResult = (registryKey != null);
 			}
 			catch (Exception ex)
 			{

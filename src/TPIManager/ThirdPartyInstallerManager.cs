@@ -168,7 +168,7 @@ namespace TPIManager
 		/// </summary>
 		private void LoadInstallerDictionary(string filename)
 		{
-			XmlTextReader xtr = new XmlTextReader(filename);
+			using XmlTextReader xtr = new XmlTextReader(filename);
 			xtr.XmlResolver = null;
 			while (xtr.Read())
 			{
