@@ -116,7 +116,7 @@ namespace Hosting
                 int nTryCount = 0;
                 // Null means no process has this PID, and the method returns without doing
                 // anything.
-                Process oProcess = cGlobals.EnumThreadsForPid(nPID);
+                Process oProcess = cGlobals.GetProcessByPid(nPID);
                 if (null != oProcess)
                 {
                     // The loop kills and re-waits until the process has exited or nTryCountUntil
@@ -525,18 +525,18 @@ namespace Hosting
                     // This is how the xrestart_start status is expected to restart itself.
                     // It has a different execution path than alerting user resstart is occurring.
                     //
-                    List<string> args2 = new List<string>();
-                    args2.Add("restart_done");
+                    List<string> restartArgs = new List<string>();
+                    restartArgs.Add("restart_done");
                     // The new instance gets this process's ID, so it can end this launcher if it
                     // is still running.
-                    args2.Add("PID:" + System.Diagnostics.Process.GetCurrentProcess().Id.ToString());
+                    restartArgs.Add("PID:" + System.Diagnostics.Process.GetCurrentProcess().Id.ToString());
                     if ( false == string.IsNullOrEmpty( ArcUsername ) )
                     {
-                        args2.Add("user:"+ArcUsername);
+                        restartArgs.Add("user:"+ArcUsername);
                     }
                     // The successor is started before this instance releases its mutex. It waits
                     // in WaitMutexUntilRelease until Main calls ReleaseMutex.
-                    cGlobals.StartProcess(cGlobals.LAUNCHER_FILE_NAME, args2.ToArray());
+                    cGlobals.StartProcess(cGlobals.LAUNCHER_FILE_NAME, restartArgs.ToArray());
                     #endregion
 
                     return true;

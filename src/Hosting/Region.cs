@@ -31,10 +31,10 @@ namespace Hosting
         {
             Name = name;
             ShortName = shortName;
-            string dirGameConfig = Path.GetFileNameWithoutExtension("Stonehold\\Config\\EnvironmentGame.ini");
+            string environmentGameName = Path.GetFileNameWithoutExtension("Stonehold\\Config\\EnvironmentGame.ini");
             // The file name stem gets the short name appended, so region "NA" gives
             // "Stonehold\Config\EnvironmentGame_NA.ini".
-            EnvironmentGamePath = "Stonehold\\Config\\EnvironmentGame.ini".Replace(dirGameConfig, string.Format("{0}_{1}", dirGameConfig, ShortName) );
+            EnvironmentGamePath = "Stonehold\\Config\\EnvironmentGame.ini".Replace(environmentGameName, string.Format("{0}_{1}", environmentGameName, ShortName) );
         }
 
         #region Equatable Support

@@ -939,19 +939,19 @@ namespace Hosting
             }
         }
         // Process handlele 사용하는 방법 제공하는 함수
-        public static Process EnumThreadsForPid(int nPID)
+        public static Process GetProcessByPid(int nPID)
         {
-            Process List = null;
+            Process oProcess = null;
             try
             {
                 // Returns null for an id with no running process, after logging.
-                List = Process.GetProcessById(nPID);
+                oProcess = Process.GetProcessById(nPID);
             }
             catch (Exception e)
             {
                 cLog.Warning(e.ToString());
             }
-            return List;
+            return oProcess;
         }
 
 
@@ -1077,7 +1077,7 @@ namespace Hosting
         /// rather than passed on.
         /// </summary>
         [System.Diagnostics.Conditional("DEBUG")]
-        internal static void DebugFuntion(DebugFunctor func)
+        internal static void DebugFunction(DebugFunctor func)
         {
             try
             {

@@ -95,7 +95,7 @@ namespace Hosting
             return m_lLanguages[nIndex];
         }
 
-        public static bool IsExistLanguase(string sLanguage)
+        public static bool IsExistLanguage(string sLanguage)
         {
             return m_lLanguages.Exists(s => string.Equals(s, sLanguage, StringComparison.OrdinalIgnoreCase));
         }

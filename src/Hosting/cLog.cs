@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 //-------------------------------------------------------------------
-// Name:        Logperations                                        //
+// Name:        cLog                                                //
 //                                                                  //
 // Description: The class provides operations on the logger.        //
 //              This function is used on the player port,           //

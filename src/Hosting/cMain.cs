@@ -56,7 +56,7 @@ namespace Hosting
             private FacebookPopup         facebookPopup    = new FacebookPopup();
             private int                   m_nIndexSpeed       = -1;
             private double[]              m_arraySpeed        = new double[m_nlistSpeedMax];
-            private bool                  bIsStabilizedGetheredSpeedRate = false;
+            private bool                  bIsStabilizedGatheredSpeedRate = false;
             TimeSpan                      m_tElapsed;
             private Boolean               m_bIsErrorInitialize = false;
             private String                m_InstallationType;
@@ -793,7 +793,7 @@ namespace Hosting
                 FileInfo[] fi_arr;
                 try
                 {
-                    fi_arr = GetAppreciateNewLauncherFileInfo(sSourceFileName);
+                    fi_arr = GetAppropriateNewLauncherFileInfo(sSourceFileName);
                     if (null == fi_arr)
                     {
                         return false;
@@ -883,7 +883,7 @@ namespace Hosting
             /// Falls back to the current directory only on an empty result. A null from a failed
             /// lookup is returned as is.
             /// </summary>
-            public System.IO.FileInfo[] GetAppreciateNewLauncherFileInfo(string sFileName)
+            public System.IO.FileInfo[] GetAppropriateNewLauncherFileInfo(string sFileName)
             {
                 System.IO.FileInfo[] fi_arr = null;
                 try
@@ -1039,18 +1039,18 @@ namespace Hosting
 			    // Outlier trimming happens only once; later calls average whatever the buffer
 			    // holds.
 			    int nRemoveCount = REMOVE_THRESHOLD_COUNT;
-			    if (false == bIsStabilizedGetheredSpeedRate)
+			    if (false == bIsStabilizedGatheredSpeedRate)
 			    {
 				    if (nRemoveCount > fCountTotalIndex)
 				    {
 					    return 0;
 				    }
 				    RemovePeakSpeed(fCountTotalIndex);
-				    bIsStabilizedGetheredSpeedRate = true;
+				    bIsStabilizedGatheredSpeedRate = true;
 			    }
 				
 			    // Mean of the positive, finite samples: 2, 4 and 6 give 4.
-			    double fValideCountTotal = 0;
+			    double fValidCountTotal = 0;
 			    for (int i = 0; i < m_arraySpeed.Length; i++)
 			    {
 				    double fSpeed = m_arraySpeed[i];
@@ -1071,15 +1071,15 @@ namespace Hosting
 				    fTotalSpeed = fTotalSpeed + fSpeed;
 				    if (0 < fSpeed)
 				    {
-					    fValideCountTotal = fValideCountTotal + 1;
+					    fValidCountTotal = fValidCountTotal + 1;
 				    }
 			    }
-			    if (0 >= fValideCountTotal)
+			    if (0 >= fValidCountTotal)
 			    {
 				    return 0;
 			    }
 
-			    return (fTotalSpeed / fValideCountTotal);
+			    return (fTotalSpeed / fValidCountTotal);
 			}
 				
 			long GetProgressValue()
@@ -1787,15 +1787,15 @@ namespace Hosting
 				
                 cClientSettings.LoadGameClientExecutePath();
                 Process client = new Process();
-                String Arc_Account_Directive_possibly_empty_string = string.Empty;   
+                String sArcAccountDirective = string.Empty;   
 				if (!string.IsNullOrEmpty(Program.ArcUsername))
                 {
-					Arc_Account_Directive_possibly_empty_string = "-ArcAccountName=" + Program.ArcUsername;
+					sArcAccountDirective = "-ArcAccountName=" + Program.ArcUsername;
                 }
                 client.StartInfo.FileName  = m_Patcher.m_sRootDirname + System.IO.Path.DirectorySeparatorChar + cClientSettings.sExecutablePath;
 			    // The account directive is appended only when an account name was given.
 			    client.StartInfo.Arguments = cClientSettings.sParameters + " "
-			                               + Arc_Account_Directive_possibly_empty_string;
+			                               + sArcAccountDirective;
                 // With UseShellExecute off, FileName must be the path of the executable itself.
                 client.StartInfo.UseShellExecute        = false;
                 client.StartInfo.CreateNoWindow         = true;
@@ -2056,10 +2056,10 @@ namespace Hosting
             internal bool IsIntersect(Button bt)
             {
                 Point screenPoint = this.PointToScreen(bt.Location);
-                Rectangle btnScreenReact = new Rectangle(screenPoint, bt.Size);
+                Rectangle btnScreenRect = new Rectangle(screenPoint, bt.Size);
 
                 Point cursorPoint = MousePosition;
-                if (btnScreenReact.Contains(cursorPoint))
+                if (btnScreenRect.Contains(cursorPoint))
                 {
                     return true;
                 }
@@ -2255,7 +2255,7 @@ namespace Hosting
             }
 
             [Conditional("DEBUG")]
-            private void DebugPrintPowerBroadCaseMessage(PBT_WPARAM wParam)
+            private void DebugPrintPowerBroadcastMessage(PBT_WPARAM wParam)
             {
                 cLog.Write("ProcessPowerBroadcast:" + wParam);
             }
@@ -2353,11 +2353,11 @@ namespace Hosting
                                                         };
                     // Uses the registry language if it is among the loaded localisations,
                     // otherwise English. Applying it here also loads the skin.
-                    string regsitryLanguage = GameInstallationRegistry.GetRegistryLanguage("English");
+                    string registryLanguage = GameInstallationRegistry.GetRegistryLanguage("English");
                     string language = "";
-                    if (cLocalization.IsExistLanguase(regsitryLanguage))
+                    if (cLocalization.IsExistLanguage(registryLanguage))
                     {
-                        language = regsitryLanguage;
+                        language = registryLanguage;
                     }
                     else
                     {

@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace Hosting
 {
     //-------------------------------------------------------------------
-    // Name:        cMessageBox                                         //
+    // Name:        cMessageBoxEx                                       //
     //                                                                  //
     // Description: The class provides operations on the Messagebox.    //
     //              This function is used on the patcher and the launcher//

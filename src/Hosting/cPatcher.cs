@@ -655,7 +655,7 @@ namespace Hosting
                     string tpi_root = m_sRootDirname + Path.DirectorySeparatorChar + @"TPI";
                     var manager = new ThirdParyInstallerManager(tpi_root);
 
-                    // install third pary library
+                    // install third party library
                     manager.InstallationStarted += new EventHandler<TPI.InstallationStartedEventArgs>(manager_InstallationStarted);
                     manager.InstallationFinished += new EventHandler<TPI.InstallationFinishedEventArgs>(manager_InstallationFinished);
                     manager.InstallationError += new EventHandler<TPI.InstallationErrorEventArgs>(manager_InstallationError);
@@ -670,10 +670,10 @@ namespace Hosting
                     // Old-file cleanup and the auto-repair check are left for the next run.
                     if (cReboot.HasReboot())
                     {
-                        string message1 = cLocalizationTable.ARebootIsRequiredInOrderToContinue;
-                        string message = message1 + cLocalizationTable.PleaseRerunTheLauncherAfterRebooting;
+                        string sRebootRequired = cLocalizationTable.ARebootIsRequiredInOrderToContinue;
+                        string message = sRebootRequired + cLocalizationTable.PleaseRerunTheLauncherAfterRebooting;
 
-                        UpdateStatus(etStatusCode.STATUS_UPDATE, message1);
+                        UpdateStatus(etStatusCode.STATUS_UPDATE, sRebootRequired);
 
                         // The second button is the default, so pressing Enter chooses to reboot
                         // later.

@@ -187,10 +187,10 @@ namespace Hosting
                 string strLocalizationFileName = cLocalization.GetLocalizationFileName(sLanguage);
                 string sFilename = cGlobals.APPLICATION_DIRECTORY + Path.DirectorySeparatorChar + sMetaRootLanguageFolder + Path.DirectorySeparatorChar + sLanguage + Path.DirectorySeparatorChar + strLocalizationFileName;
 
-                Dictionary<string, cGlobals.sFunctor> dicCallbackReferance = new Dictionary<string, cGlobals.sFunctor>(1);
-                dicCallbackReferance[m_strXmlSubTitle] = new cGlobals.sFunctor(new cGlobals.InterfaceXmlDelegate(Load));
+                Dictionary<string, cGlobals.sFunctor> dicCallbackReference = new Dictionary<string, cGlobals.sFunctor>(1);
+                dicCallbackReference[m_strXmlSubTitle] = new cGlobals.sFunctor(new cGlobals.InterfaceXmlDelegate(Load));
 
-                cGlobals.LoadXml(sFilename, ref dicCallbackReferance);
+                cGlobals.LoadXml(sFilename, ref dicCallbackReference);
             }
             catch (Exception e)
             {

@@ -220,7 +220,7 @@ namespace TPIManager
 
 		private IThirdPartyInstaller LoadFromDLL(string filename)
 		{
-			IThirdPartyInstaller thrdPartyInstaller = null;
+			IThirdPartyInstaller thirdPartyInstaller = null;
 
 			try
 			{
@@ -234,7 +234,7 @@ namespace TPIManager
 					if (types[i].GetInterface("IThirdPartyInstaller") != null)
 					{
 						object tempObject = assembly.CreateInstance(types[i].FullName);
-						thrdPartyInstaller = tempObject as IThirdPartyInstaller;
+						thirdPartyInstaller = tempObject as IThirdPartyInstaller;
 					}
 				}
 			}
@@ -245,7 +245,7 @@ namespace TPIManager
 				OnDeploymentError(ex);
 			}
 
-			return thrdPartyInstaller;
+			return thirdPartyInstaller;
 		}
 
 		private void OnDeploymentStarted()

@@ -42,8 +42,8 @@ namespace Launcher.Tests
             cLocalizationTable.Initialize();
             cLocalization.FileLoad("Localization", "English", "Klingon");
             Assert.Equal("Done", cLocalizationTable.Done);
-            Assert.True(cLocalization.IsExistLanguase("german"));
-            Assert.False(cLocalization.IsExistLanguase("Klingon"));
+            Assert.True(cLocalization.IsExistLanguage("german"));
+            Assert.False(cLocalization.IsExistLanguage("Klingon"));
         }
 
         [Fact]
