@@ -29,7 +29,7 @@ namespace Hosting
                 f.Height = f.Height + 35;
 
                 f.FormBorderStyle = FormBorderStyle.None;//设置无窗体边框
-                f.BackgroundImage = (Image)bmp;//设置窗体的背景图片为指定图片
+                f.BackgroundImage = bmp;//设置窗体的背景图片为指定图片
 
                 // The region is built from the bitmap's size, not the form's, so the extra 15 and
                 // 35 px are clipped away.
@@ -43,7 +43,7 @@ namespace Hosting
                 
                 // The text is cleared so that only the background image shows on the button.
                 but.Text = "";
-                but.BackgroundImage = (Image)bmp;//设置窗体的背景图片为指定图片
+                but.BackgroundImage = bmp;//设置窗体的背景图片为指定图片
                 GraphicsPath forwardPath = CalculateControlGraphicsPath(bmp);
                 but.Region = new System.Drawing.Region(forwardPath);//指定控件的 Region 属性为创建的 GraphicsPath对象
             }

@@ -380,7 +380,7 @@ namespace Hosting
                     if (e.Message.Contains("There is not enough space on the disk") || nErr == 112 || nErr == 39)
                     {
                         string sError = cLocalizationTable.ERROR + ": " + sMsg + Environment.NewLine;
-                        cMessageBoxEx.Show(sError + e.Message.ToString(), cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Hand);
+                        cMessageBoxEx.Show(sError + e.Message, cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Hand);
                     }
 
                     _Write(sMsg + Environment.NewLine + e.ToString());
@@ -994,7 +994,7 @@ namespace Hosting
                 cLog.Warning(e.ToString());
             }
 
-            return sb.ToString(); ;
+            return sb.ToString();
         }
 
         private static StringBuilder ConvertHexFromHash(byte[] Hash)

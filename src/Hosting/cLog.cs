@@ -501,8 +501,7 @@ namespace Hosting
 
         private static string AddSummaryDetail( string sSummary )
         {
-            string sSummaryFull = "[LORVELIX Launcher] " + sSummary + ": " + DateTime.Now.ToLongDateString();
-            return sSummaryFull;
+            return "[LORVELIX Launcher] " + sSummary + ": " + DateTime.Now.ToLongDateString();
         }
 
         // 引用符で囲む引数の値をエスケープする
@@ -597,8 +596,7 @@ namespace Hosting
                 Write( string.Format( "{0}:{1}:{2}:{3}", Title, sSummary, sDescription, sArgs ) );
                 Flush();
 
-                string sFilePath = cGlobals.BUG_REPORT_FILE_NAME;
-                Process.Start( sFilePath, sArgs );
+                Process.Start( cGlobals.BUG_REPORT_FILE_NAME, sArgs );
             }
             catch ( System.Exception e )
             {

@@ -414,8 +414,7 @@ namespace Hosting
                                     StopPatchError(lblStatus.Text);
 							    break;
 							    default:
-                                    String ERROR_launcher_update_but_unknown_message_message = "Launcher update but unknown ERROR message:" + sMessage;
-                                    cLog.Warning(ERROR_launcher_update_but_unknown_message_message);
+                                    cLog.Warning("Launcher update but unknown ERROR message:" + sMessage);
 								    StopPatchError(lblStatus.Text);
 							    break;
 						    }
@@ -427,8 +426,7 @@ namespace Hosting
                             if ((PatchUtility.Architecture.x86 == cOSInfo.GetProcessArchitectureEnum()) && 
                                 (6 > cOSInfo.OSMajorVersion))
                             {
-                                string errMsg = cLocalizationTable.OperatingSystemUnsupported;
-                                cMessageBoxEx.Show(errMsg, cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Error);
+                                cMessageBoxEx.Show(cLocalizationTable.OperatingSystemUnsupported, cMessageBoxEx.etID_BUTTON_TYPE.OK, MessageBoxIcon.Error);
                                 CloseApplication();
                             }
                             else
@@ -478,9 +476,8 @@ namespace Hosting
                                     StatsUpdatePatchSuccess("TRUE");
 							        break;
 							    default:
-                                    String ERROR_known_message_unknown_msg = "known message:" + sMessage;
                                     cStats.Print();
-                                    cLog.Error(ERROR_known_message_unknown_msg);
+                                    cLog.Error("known message:" + sMessage);
 							        break;
 						    }
 						    break;
@@ -625,8 +622,7 @@ namespace Hosting
 					    // error, like unknown codes.
 					    case etStatusCode.PROGRESS_OVERALL_UPDATE:
                         default:
-                            String ERROR_known_message = "known message:" + sMessage;
-                            cLog.Error(ERROR_known_message);					
+                            cLog.Error("known message:" + sMessage);
                             break;
 				    }
 			    }
@@ -1120,7 +1116,7 @@ namespace Hosting
 				UpdateOverallProgress();
 	            // A clock set back before m_ETAStart would give a negative elapsed time, so it is
 	            // treated as zero.
-	            if ( (long)DateTime.Now.Ticks - m_ETAStart.Ticks >= 0)
+	            if ( DateTime.Now.Ticks - m_ETAStart.Ticks >= 0)
                 {
                     m_tElapsed = new TimeSpan(DateTime.Now.Ticks - m_ETAStart.Ticks);
                 }
@@ -1129,8 +1125,7 @@ namespace Hosting
                     m_tElapsed = new TimeSpan(); 
                 }
 				
-				long uValueRemaining = 0;
-			    uValueRemaining = GetProgressMax() - GetProgressValue();
+				long uValueRemaining = GetProgressMax() - GetProgressValue();
 
 				TimeSpan ETA = new TimeSpan(0,0,0,0);
 				if (cGlobals.bIsNotDisplaySpeedRate == false)
@@ -1203,7 +1198,7 @@ namespace Hosting
 				    // the ETA. The text is empty when elapsed time is zero, when nothing is left,
 				    // or while the speed display is off.
 				    double fCurAveSpeedIndex = GetProgressValue()/ m_tElapsed.TotalSeconds;
-				    if (Double.IsInfinity((fCurAveSpeedIndex)) || 
+				    if (Double.IsInfinity(fCurAveSpeedIndex) || 
                         Double.IsNaN(fCurAveSpeedIndex))
 				    {
 					    return "";
@@ -1279,7 +1274,7 @@ namespace Hosting
             string GetPercentageFormat()
             {
                 // Empty while overall progress is zero, even in jobs mode.
-                if (0 == (m_OverallProgress.Value))
+                if (0 == m_OverallProgress.Value)
                 {
                     return "";
                 }
@@ -1368,7 +1363,7 @@ namespace Hosting
                     // Loads bitmaps for the first 8 members of etButtons, the eight buttons set up
                     // in SaveLocationGUI. A member added past the eighth is not loaded here.
                     const int BUTTON_TOTAL = 8;
-				    for (int i = 0; i < (int)BUTTON_TOTAL; ++i)
+				    for (int i = 0; i < BUTTON_TOTAL; ++i)
 				    {
 						cUISettings.cStaticResource.GetButton(((cUISettings.etButtons)btn_arr.GetValue(i))).LoadBitmaps();
 				    }
@@ -1505,8 +1500,7 @@ namespace Hosting
             {
 	            try
 	            {
-		            Bitmap bitmap = new Bitmap(sRelativePath);
-		            return bitmap;
+		            return new Bitmap(sRelativePath);
 	            }
 			    catch (System.Exception e)
 				{
@@ -1636,8 +1630,7 @@ namespace Hosting
                     // m_StartPoint is the press point in client coordinates, so the window follows
                     // the cursor with that offset kept. A press at (100, 10) with the cursor at
                     // screen (600, 300) puts the window at (500, 290).
-                    Point tmpPoint2 = new Point(tmpPoint.X - m_StartPoint.X, tmpPoint.Y - m_StartPoint.Y);
-                    Location = tmpPoint2;
+                    Location = new Point(tmpPoint.X - m_StartPoint.X, tmpPoint.Y - m_StartPoint.Y);
                 }
             }
 

@@ -330,12 +330,9 @@ namespace Hosting
 
         public bool UpdateRegistryRepairDate()
         {
-            DateTime currentDateTime;
-            currentDateTime = DateTime.Now;
             // The "o" round-trip format is what CheckAutoRepair reads back with
             // DateTimeStyles.RoundtripKind.
-            string currentDateTimeString = currentDateTime.ToString("o");
-            return GameInstallationRegistry.SetRegistryValue("Repair Date", currentDateTimeString);
+            return GameInstallationRegistry.SetRegistryValue("Repair Date", DateTime.Now.ToString("o"));
         }
 
 

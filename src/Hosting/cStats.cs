@@ -230,7 +230,7 @@ namespace Hosting
                         lstSortedKeyPath.Sort();
                         foreach (L l in lstSortedKeyPath)
                         {
-                            R r = dic[(L)l];
+                            R r = dic[l];
                             IDictionary<L, R>.Print(new KeyValuePair<L, R>(l, r), outType);
                         }
 
@@ -476,7 +476,6 @@ namespace Hosting
                 XmlWriterSettings settings = new XmlWriterSettings();
                 settings.NewLineOnAttributes = true;
                 settings.Indent = true;
-                settings.NewLineOnAttributes = true;
                 settings.Encoding = Encoding.UTF8;
 
                 // Without an open log writer, no XML is produced.

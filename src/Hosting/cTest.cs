@@ -96,7 +96,7 @@ APBLauncher.exe -test   test all function.
             Console.WriteLine(      " Start Process" + System.Reflection.MethodBase.GetCurrentMethod());
 
             // The constructor runs the selected tests itself; the instance is not used afterwards.
-            cTest6 Execute = new cTest6();
+            new cTest6();
            
             Console.WriteLine(">End   " + System.Reflection.MethodBase.GetCurrentMethod());
             return true;
@@ -109,7 +109,7 @@ APBLauncher.exe -test   test all function.
 
             Console.WriteLine(" Start Process" + System.Reflection.MethodBase.GetCurrentMethod());
 
-            cTest7 Execute = new cTest7();
+            new cTest7();
 
             Console.WriteLine(">End   " + System.Reflection.MethodBase.GetCurrentMethod());
             return true;

@@ -86,11 +86,7 @@ namespace Hosting
         {
             try
             {
-                // The results of both calls are thrown away, so only any side effects of
-                // GetRelativeLanguagePath remain. The image paths are stored exactly as given.
-                cMain.GetRelativeLanguagePath();
-                string.Concat(cMain.GetRelativeLanguagePath(), Path.DirectorySeparatorChar, sDefault);
-
+                // The image paths are stored exactly as given.
                 m_sPathImages[(int)etEvent.Default] = sDefault;
                 m_sPathImages[(int)etEvent.On] = sOn;
                 m_sPathImages[(int)etEvent.Over] = sOver;
@@ -242,8 +238,6 @@ namespace Hosting
             {
                 int x = 0, y = 0;
 
-                x = 0;
-                y = 0;
                 cSettings.SetAttributeValue(reader.GetAttribute("OptionsButtonX"), ref x);
                 cSettings.SetAttributeValue(reader.GetAttribute("OptionsButtonY"), ref y);
                 cUISettings.cStaticResource.GetButton(cUISettings.etButtons.OptionCollapse).LocationExternalXml = new Point(x, y);

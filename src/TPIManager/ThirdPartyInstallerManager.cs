@@ -233,8 +233,7 @@ namespace TPIManager
 				{
 					if (types[i].GetInterface("IThirdPartyInstaller") != null)
 					{
-						object tempObject = assembly.CreateInstance(types[i].FullName);
-						thirdPartyInstaller = tempObject as IThirdPartyInstaller;
+						thirdPartyInstaller = assembly.CreateInstance(types[i].FullName) as IThirdPartyInstaller;
 					}
 				}
 			}
