@@ -493,9 +493,9 @@ namespace Hosting
                     oMain.Patcher.Init(new InterfaceDelegate(oMain.StatusMessageHandler), cGlobals.GetParentDir());
 
                     oMain.Patcher.InitializeThread(out oMain.Patcher.m_dlPatcher,
-                            "Launcher",
-                            "Launcher",
-                            "LauncherFiles.xml",
+                            cGlobals.sPatcherName,
+                            cGlobals.sPatcherDelimitName,
+                            cGlobals.sPatcherLocalXml,
                             cGlobals.aPatcherDirectories,
                             false);
 

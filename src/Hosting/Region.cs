@@ -31,10 +31,10 @@ namespace Hosting
         {
             Name = name;
             ShortName = shortName;
-            string environmentGameName = Path.GetFileNameWithoutExtension("Stonehold\\Config\\EnvironmentGame.ini");
+            string environmentGameName = Path.GetFileNameWithoutExtension(cGlobals.CLIENT_ENVIRONMENT);
             // The file name stem gets the short name appended, so region "NA" gives
             // "Stonehold\Config\EnvironmentGame_NA.ini".
-            EnvironmentGamePath = "Stonehold\\Config\\EnvironmentGame.ini".Replace(environmentGameName, string.Format("{0}_{1}", environmentGameName, ShortName) );
+            EnvironmentGamePath = cGlobals.CLIENT_ENVIRONMENT.Replace(environmentGameName, string.Format("{0}_{1}", environmentGameName, ShortName) );
         }
 
         #region Equatable Support
@@ -206,7 +206,7 @@ namespace Hosting
             {
                 string warning = "Could not download and copy '{0}' file for region '{1}' in to place. However, a version downloaded in a previous session may still be in place.{2}";
                 ErrorFileCopyMessage = String.Format(warning
-                    , Path.GetFileName("Stonehold\\Config\\EnvironmentGame.ini") // '{0}'
+                    , Path.GetFileName(cGlobals.CLIENT_ENVIRONMENT) // '{0}'
                     , region // '{1}'
                     , ex == null ? String.Empty : (Environment.NewLine + Environment.NewLine + ex.ToString()) //'{2}'
                 );

@@ -17,7 +17,7 @@ namespace Hosting
             // 64-bit doesn't have a voice service
             if (!cClientSettings.Is64Bit)
             {
-                WhitelistExecutableWithPath(cGlobals.GetParentDir() + Path.DirectorySeparatorChar + "Binaries\\VivoxVoiceService.exe");
+                WhitelistExecutableWithPath(cGlobals.GetParentDir() + Path.DirectorySeparatorChar + cGlobals.VIVOX_SERVICE_PATH);
             }
 		}
 

@@ -33,7 +33,7 @@ namespace Hosting
         // ログファイルに書くTextWriter
         private static TextWriter   m_tw;
         // ログを書くファイル名
-        private static string       m_sFilename = "launcher.log";
+        private static string       m_sFilename = cGlobals.LOG_FILE;
 
         //-------------------------------------------------------------------
         // Name:        cLog()                                              //
@@ -129,7 +129,7 @@ namespace Hosting
             {
                 // ファイルが存在していて追記指定の場合以外で、バックアップに失敗した場合には
                 // launcher.logに追記するしかない
-                if( false == bAppend && File.Exists( m_sFilename ) && ( false == cGlobals.MoveFile( m_sFilename, "launcher.log.1", true ) ) )
+                if( false == bAppend && File.Exists( m_sFilename ) && ( false == cGlobals.MoveFile( m_sFilename, cGlobals.LOG_FILE_BACKUP, true ) ) )
                 {
                     // バックアップに失敗した
                     Append( m_sFilename );

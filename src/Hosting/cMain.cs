@@ -727,7 +727,7 @@ namespace Hosting
 						    t.Abort();
                             return;
 					    }
-                        if(!t.Join(1000))
+                        if(!t.Join(cGlobals.THREAD_JOIN_TIME))
                         {
                             cLog.Write("Terminating thread " + t.GetHashCode());
                             t.Abort();
@@ -1309,12 +1309,12 @@ namespace Hosting
                 {
                     Dictionary<string, cGlobals.sFunctor> mArgumentListForLoadEnvironment = new Dictionary<string, cGlobals.sFunctor>(2);
                     mArgumentListForLoadEnvironment["EnvironmentSettings"] = new cGlobals.sFunctor(cPatcherSettings.LoadEnvironment);
-                    cGlobals.LoadXml("environment.config", ref mArgumentListForLoadEnvironment);
+                    cGlobals.LoadXml(cGlobals.PATCHER_ENVIRONMENT_SETTINGS, ref mArgumentListForLoadEnvironment);
                     LoadConfig_BackCompatibility_PatchURL(ref mArgumentListForLoadEnvironment);
                     mArgumentListForLoadEnvironment.Clear();
                     mArgumentListForLoadEnvironment["Settings"] = new cGlobals.sFunctor(cPatcherSettings.Load);
                     mArgumentListForLoadEnvironment["LanguageMappingTable"] = new cGlobals.sFunctor(cPatcherSettings.LoadLanguageMappingTable);
-                    cGlobals.LoadXml("launcher.config",ref mArgumentListForLoadEnvironment);
+                    cGlobals.LoadXml(cGlobals.PATCHER_SETTINGS, ref mArgumentListForLoadEnvironment);
                 }
                 catch (System.Exception e)
                 {
@@ -1331,9 +1331,9 @@ namespace Hosting
                 if ("" == cPatcherSettings.PatchURL)
                 {
                     listXmlSubNames.Clear();
-                    cLog.Write(string.Format("Can't find PatchURL {0}, but load from {1}", "environment.config", "launcher.config"));
+                    cLog.Write(string.Format("Can't find PatchURL {0}, but load from {1}", cGlobals.PATCHER_ENVIRONMENT_SETTINGS, cGlobals.PATCHER_SETTINGS));
                     listXmlSubNames["Settings"] = new cGlobals.sFunctor(cPatcherSettings.LoadEnvironment);
-                    cGlobals.LoadXml("launcher.config", ref listXmlSubNames);
+                    cGlobals.LoadXml(cGlobals.PATCHER_SETTINGS, ref listXmlSubNames);
                 }
                 if ("" == cPatcherSettings.PatchURL)
                 {
@@ -1341,13 +1341,13 @@ namespace Hosting
                     {
                         cPatcherSettings.PatchURL = "http://patch.game.example/Patches.xml";
                         cPatcherSettings.NotesURL = "http://notes.game.example/launcher";
-                        cLog.Write(string.Format("Failed to load from {0} but will use PatchURL:{1}, NotesURL:{2}", "launcher.config", cPatcherSettings.PatchURL, cPatcherSettings.NotesURL));
+                        cLog.Write(string.Format("Failed to load from {0} but will use PatchURL:{1}, NotesURL:{2}", cGlobals.PATCHER_SETTINGS, cPatcherSettings.PatchURL, cPatcherSettings.NotesURL));
                     }
                     else
                     {
                         cPatcherSettings.PatchURL = "http://patch.game.example/Patches.xml";
                         cPatcherSettings.NotesURL = "http://notes.game.example/launcher";
-						cLog.Write(string.Format("Failed to load from {0} but will use PatchURL:{1}, NotesURL:{2}", "launcher.config", cPatcherSettings.PatchURL, cPatcherSettings.NotesURL));
+						cLog.Write(string.Format("Failed to load from {0} but will use PatchURL:{1}, NotesURL:{2}", cGlobals.PATCHER_SETTINGS, cPatcherSettings.PatchURL, cPatcherSettings.NotesURL));
                     }
                 }
             }

@@ -209,7 +209,7 @@ namespace Hosting
                 // etID_BUTTON_TYPE values equal MessageBoxButtons values, so REBOOT_Now_Later (4)
                 // becomes YesNo. Its Yes and No buttons carry control IDs 6 and 7, which the hook
                 // relabels as RebootNow and RebootLater.
-                mReturn = MessageBox.Show( strMsg, "LORVELIX Launcher",
+                mReturn = MessageBox.Show( strMsg, cGlobals.APPLICATION_NAME,
                                            (MessageBoxButtons)eButtonType,
                                            eIcon,
                                            eDefaultButton );

@@ -456,7 +456,7 @@ namespace Hosting
             try
             {
                 cGlobals.SetThreadExecutionState(cGlobals.EXECUTION_STATE.ES_CUSTOM_WITHOUT_DISPLAY);
-                InitializeThread(out m_dlPatcher, "Launcher", "Launcher", "LauncherFiles.xml", cGlobals.aPatcherDirectories, false);
+                InitializeThread(out m_dlPatcher, cGlobals.sPatcherName, cGlobals.sPatcherDelimitName, cGlobals.sPatcherLocalXml, cGlobals.aPatcherDirectories, false);
 
                 cMain.IsPatchServerOffline = "";
                 // When the version file cannot be fetched, the offline message is stored and the
@@ -512,7 +512,7 @@ namespace Hosting
                     }
                     m_dlPatcher.DeleteOldManifests();
 
-                    if (m_dlPatcher.DeleteOldFilesByManifest(m_dlPatcher.m_sRootDirname + Path.DirectorySeparatorChar + "LauncherFiles.xml"))
+                    if (m_dlPatcher.DeleteOldFilesByManifest(m_dlPatcher.m_sRootDirname + Path.DirectorySeparatorChar + cGlobals.sPatcherLocalXml))
                     {
                         cGlobals.RemoveEmptyDirectories(cGlobals.GetParentDir(), cGlobals.aIgnoreEmptyDirectoriesList);
                     }
@@ -570,7 +570,7 @@ namespace Hosting
             try
             {
                 cGlobals.SetThreadExecutionState(cGlobals.EXECUTION_STATE.ES_CUSTOM_WITHOUT_DISPLAY);
-                InitializeThread(out m_dlClient, "Client", "Client", "ClientFiles.xml", cGlobals.aClientDirectories, false);
+                InitializeThread(out m_dlClient, cGlobals.sClientName, cGlobals.sClientDelimitName, cGlobals.sClientLocalXml, cGlobals.aClientDirectories, false);
 
                 UpdateStatus(etStatusCode.ETA_SHOW, "JOBS");
 
@@ -649,7 +649,7 @@ namespace Hosting
                     // launcher started.
                     cGlobals.RefreshEnvironmentVariable();
 
-                    string tpi_root = m_sRootDirname + Path.DirectorySeparatorChar + @"TPI";
+                    string tpi_root = m_sRootDirname + Path.DirectorySeparatorChar + cGlobals.TPI_DIRECTORY;
                     var manager = new ThirdParyInstallerManager(tpi_root);
 
                     // install third party library
@@ -766,13 +766,13 @@ namespace Hosting
             try
             {
                 cGlobals.SetThreadExecutionState(cGlobals.EXECUTION_STATE.ES_CUSTOM_WITHOUT_DISPLAY);
-                InitializeThread(out m_dlBackground, "Client", "Background", "ClientFiles.xml", null, true);
+                InitializeThread(out m_dlBackground, cGlobals.sBackgroundName, cGlobals.sBackgroundDelimitName, cGlobals.sBackgroundLocalXml, cGlobals.aBackgroundDirectories, true);
 
                 if (CheckPatch(ref m_dlBackground, bRepair, ref sStatus, eType.Background) == false) return;
 
                 // The marker file is written only after a complete download, so a finished patch
                 // is not fetched again. A partial download has no marker and is checked again.
-                if (File.Exists(m_dlBackground.GetDownloadDirname() + Path.DirectorySeparatorChar + "Downloaded"))
+                if (File.Exists(m_dlBackground.GetDownloadDirname() + Path.DirectorySeparatorChar + cGlobals.sBackgroundComplete))
                 {
                     cLog.Write("Background patch already downloaded");
                     return;
@@ -806,7 +806,7 @@ namespace Hosting
                 }
 
                 // The marker is created last, only after DoesPatched returned true.
-                File.Create(m_dlBackground.GetDownloadDirname() + Path.DirectorySeparatorChar + "Downloaded").Close();
+                File.Create(m_dlBackground.GetDownloadDirname() + Path.DirectorySeparatorChar + cGlobals.sBackgroundComplete).Close();
 
                 UpdateStatus(etStatusCode.ETA_STOP, "");
                 UpdateStatus(etStatusCode.STATUS_UPDATE, "");
