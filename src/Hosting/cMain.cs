@@ -298,7 +298,7 @@ namespace Hosting
                 try
                 {
                     cUISettings.cStaticResource.GetButton(cUISettings.etButtons.CloseWindow    ).LocationGUI = btnCloseWindow.Location;
-                    cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).LocationGUI = btnMinimiseWindow.Location;
+                    cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow ).LocationGUI = btnMinimiseWindow.Location;
                     cUISettings.cStaticResource.GetButton(cUISettings.etButtons.OptionCollapse ).LocationGUI = btnOptions.Location          ;
                     cUISettings.cStaticResource.GetButton(cUISettings.etButtons.OptionExpanded ).LocationGUI = btnOptions.Location          ;
                     cUISettings.cStaticResource.GetButton(cUISettings.etButtons.Language       ).LocationGUI = btnLanguage.Location         ;
@@ -700,7 +700,7 @@ namespace Hosting
 			    {
 			        cDownloader.CommunicateWithGalleNex(etCommuncationCode.LAUNCHEREXIT);
 				}
-			    else if (cGlobals.eLauncherProgressionState != etLauncherProgressionState.LAUCHINGGAME &&
+			    else if (cGlobals.eLauncherProgressionState != etLauncherProgressionState.LAUNCHINGGAME &&
 			             cGlobals.eLauncherProgressionState != etLauncherProgressionState.PATCHERROR)
 			    {
 			        cDownloader.CommunicateWithGalleNex(etCommuncationCode.LAUNCHEREXITPATCHING);
@@ -1386,7 +1386,7 @@ namespace Hosting
 					    Left = (Screen.PrimaryScreen.Bounds.Width  - this.Width) / 2;
 				    }
 				    btnCloseWindow.Location     = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.CloseWindow    ).SuitableLocation;
-				    btnMinimiseWindow.Location  = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).SuitableLocation;
+				    btnMinimiseWindow.Location  = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow ).SuitableLocation;
 				    btnOptions.Location         = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.OptionCollapse ).SuitableLocation;
 				    btnRepair.Location          = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.Repair         ).SuitableLocation;
 				    btnLanguage.Location        = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.Language       ).SuitableLocation;
@@ -1394,7 +1394,7 @@ namespace Hosting
 				    btnStart.Location           = cUISettings.cStaticResource.GetButton(cUISettings.etButtons.Start          ).SuitableLocation;
 
 				    SkinControl(btnCloseWindow   ,cUISettings.cStaticResource.GetButton(cUISettings.etButtons.CloseWindow    ).GetBitmap(cButtons.etEvent.Default));
-				    SkinControl(btnMinimiseWindow,cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).GetBitmap(cButtons.etEvent.Default));
+				    SkinControl(btnMinimiseWindow,cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow ).GetBitmap(cButtons.etEvent.Default));
 				    if (bOptionsAreExpanded)
 				    {
 					    SkinControl(btnOptions       , cUISettings.cStaticResource.GetButton(cUISettings.etButtons.OptionExpanded, cButtons.etEvent.Default));
@@ -1680,22 +1680,22 @@ namespace Hosting
 			
             void btnMinimizeWindow_MouseDown(object sender, MouseEventArgs e)
             {
-                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).GetBitmap(cButtons.etEvent.On));
+                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow).GetBitmap(cButtons.etEvent.On));
             }
 
             void btnMinimizeWindow_MouseUp(object sender, MouseEventArgs e)
             {
-                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).GetBitmap(cButtons.etEvent.Over));
+                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow).GetBitmap(cButtons.etEvent.Over));
             }
 
             void btnMinimizeWindow_MouseEnter(object sender, EventArgs e)
             {
-                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).GetBitmap(cButtons.etEvent.Over));
+                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow).GetBitmap(cButtons.etEvent.Over));
             }
 
             void btnMinimizeWindow_MouseLeave(object sender, EventArgs e)
             {
-                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiszeWindow).GetBitmap(cButtons.etEvent.Default));
+                SkinControl(btnMinimiseWindow, cUISettings.cStaticResource.GetButton(cUISettings.etButtons.MinimiseWindow).GetBitmap(cButtons.etEvent.Default));
             }
 
             void btnClose_Click(object sender, EventArgs e)
@@ -1773,7 +1773,7 @@ namespace Hosting
 					MinimizeWindow();
 				}
 				// Set before any close, so FormClose does not report an exit during patching.
-				cGlobals.eLauncherProgressionState = etLauncherProgressionState.LAUCHINGGAME;
+				cGlobals.eLauncherProgressionState = etLauncherProgressionState.LAUNCHINGGAME;
 
 			    cDownloader.CommunicateWithGalleNex(etCommuncationCode.GAMESTART);
 		

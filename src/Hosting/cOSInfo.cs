@@ -44,7 +44,7 @@ namespace Hosting
             return GetProcessArchitectureEnum().ToString();
         }
 
-        public static int GetNumerOfProcessors()
+        public static int GetNumberOfProcessors()
         {
             return Environment.ProcessorCount;
         }

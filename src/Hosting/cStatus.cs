@@ -46,7 +46,7 @@ namespace Hosting
     {
         STARTED,
         PATCHINGCOMPLETE,
-        LAUCHINGGAME,
+        LAUNCHINGGAME,
         PATCHERROR,
     }
 

@@ -204,7 +204,7 @@ APBLauncher.exe -test   test all function.
                 cLog.Write("OS Version: " + cOSInfo.OSVersion);
                 cLog.Write("OS Service Pack: " + cOSInfo.GetOSServicePack());
                 cLog.Write("OS Process Architecture: " + cOSInfo.GetProcessArchitecture());
-                cLog.Write("NumerOfProcessors: " + cOSInfo.GetNumerOfProcessors());
+                cLog.Write("NumerOfProcessors: " + cOSInfo.GetNumberOfProcessors());
                 cLog.Write("\n");
                 cLog.Write("WMI");
 

@@ -114,7 +114,7 @@ namespace Hosting
         public enum etButtons
         {
             CloseWindow,
-            MinimiszeWindow,
+            MinimiseWindow,
 
             Start,
 
@@ -144,7 +144,7 @@ namespace Hosting
 
                 m_Buttons[(int)etButtons.CloseWindow] = new cButtons(@"skin\closewindow_default.gif", @"skin\closewindow_on.gif", @"skin\closewindow_over.gif");
 
-                m_Buttons[(int)etButtons.MinimiszeWindow] = new cButtons(@"skin\minimisewindow_default.gif", @"skin\minimisewindow_on.gif", @"skin\minimisewindow_over.gif");
+                m_Buttons[(int)etButtons.MinimiseWindow] = new cButtons(@"skin\minimisewindow_default.gif", @"skin\minimisewindow_on.gif", @"skin\minimisewindow_over.gif");
 
                 m_Buttons[(int)etButtons.OptionCollapse] = new cButtons(@"skin\optionsbutton_default.gif", @"skin\optionsbutton_on.gif", @"skin\optionsbutton_over.gif");
 

@@ -43,7 +43,7 @@ namespace Launcher.Tests
             Call(main, "btnStart_Click", main, EventArgs.Empty);
 
             Assert.Equal(etApplicationState.PAUSED, cGlobals.eApplicationState);
-            Assert.Equal(etLauncherProgressionState.LAUCHINGGAME, cGlobals.eLauncherProgressionState);
+            Assert.Equal(etLauncherProgressionState.LAUNCHINGGAME, cGlobals.eLauncherProgressionState);
             Assert.True(main.Patcher.m_bIsBlockRepairAfterClientLaunch);
             Assert.True(main.Patcher.m_StartBackgroundDownload.WaitOne(20000));
             Assert.Equal(etApplicationState.RUNNING, cGlobals.eApplicationState);
